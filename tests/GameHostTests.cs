@@ -3,10 +3,11 @@ using System.IO;
 using Xunit;
 
 public class GameHostTests : ScratchRun {
-    string Data => Path.Combine(LocalData, "DaldeLia", "Rivet Run");
+    string Data => AppData;
     string Page => Path.Combine(Data, "www", "rivet-run.html");
     string Marker => Path.Combine(Data, "crash.marker");
-    string Log => File.Exists(Path.Combine(Data, "startup.log")) ? File.ReadAllText(Path.Combine(Data, "startup.log")) : "";
+    string LogFile => Path.Combine(Data, "startup.log");
+    string Log => File.Exists(LogFile) ? File.ReadAllText(LogFile) : "";
 
     Process StartGame() => Start(Path.Combine(Bin, "RivetRun.exe"), "", Root);
 

@@ -11,7 +11,8 @@ public abstract class ScratchRun : IDisposable {
     protected readonly string Root = Path.Combine(Path.GetTempPath(), "rivetrun-test-" + Guid.NewGuid().ToString("N"));
     protected string Home => Path.Combine(Root, "home");
     protected string Tmp => Path.Combine(Root, "tmp");
-    protected string LocalData => Path.Combine(Home, ".local", "share");
+    // LocalApplicationData/DaldeLia/Rivet Run: the host's data folder and the uninstaller's save folder.
+    protected string AppData => Path.Combine(Home, ".local", "share", "DaldeLia", "Rivet Run");
 
     protected Process Start(string exe, string args, string workDir) {
         Directory.CreateDirectory(Tmp);

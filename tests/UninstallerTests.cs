@@ -8,7 +8,7 @@ public class UninstallerTests : ScratchRun {
     // Environment.SpecialFolder.Programs is empty under Mono, so the Start-menu folder is relative
     // to the working folder.
     string StartMenu => Path.Combine(Work, "DaldeLia", "Rivet Run");
-    string Save => Path.Combine(LocalData, "DaldeLia", "Rivet Run");
+    string Save => AppData;
     string Install => Path.Combine(Root, "Games", "Rivet Run");
     // Mono keeps each registry key as a folder under $HOME/.mono/registry.
     string Keys => Path.Combine(Home, ".mono", "registry", "CurrentUser", "software");

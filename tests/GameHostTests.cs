@@ -3,10 +3,9 @@ using System.IO;
 using Xunit;
 
 public class GameHostTests : ScratchRun {
-    string Data => AppData;
-    string Page => Path.Combine(Data, "www", "rivet-run.html");
-    string Marker => Path.Combine(Data, "crash.marker");
-    string LogFile => Path.Combine(Data, "startup.log");
+    string Page => Path.Combine(AppData, "www", "rivet-run.html");
+    string Marker => Path.Combine(AppData, "crash.marker");
+    string LogFile => Path.Combine(AppData, "startup.log");
     string Log => File.Exists(LogFile) ? File.ReadAllText(LogFile) : "";
 
     Process StartGame() => Start(Path.Combine(Bin, "RivetRun.exe"), "", Root);
@@ -40,8 +39,8 @@ public class GameHostTests : ScratchRun {
 
     [Fact]
     public void FailedStartShowsTheReasonAndLogsIt() {
-        Directory.CreateDirectory(Data);
-        File.WriteAllText(Path.Combine(Data, "www"), "");
+        Directory.CreateDirectory(AppData);
+        File.WriteAllText(Path.Combine(AppData, "www"), "");
         using (Process p = StartGame()) {
             try {
                 WaitFor(() => Log.Contains("init-FAILED"), "init-FAILED");
